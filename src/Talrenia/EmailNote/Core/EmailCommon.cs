@@ -110,18 +110,18 @@ namespace Talrenia.EmailNote.Core
                         var list = new List<ExpandoObject>();
                         foreach (var item in enumerable)
                         {
-                            // A sequence is converted only while its items are dictionaries; at
-                            // the first other item the loop stops and the items read so far are
-                            // kept.
+                            // A sequence is converted only when all its items are dictionaries;
+                            // at the first other item it is kept as given.
                             if (item is not IDictionary<string, object> innerDictItem)
                             {
+                                list.Clear();
                                 break;
                             }
                             var newItem = DictionaryToViewBag(innerDictItem);
                             list.Add(newItem);
                         }
-                        // An empty list means the first item was not a dictionary (or the sequence
-                        // was empty), so the original value is kept as is.
+                        // An empty list means an item was not a dictionary (or the sequence was
+                        // empty), so the original value is kept as is.
                         if (list.Count > 0)
                         {
                             value = list;

@@ -1,0 +1,9 @@
+using Talrenia.Common.Email.Rendering;
+
+namespace Talrenia.Common.Email
+{
+    public class EmaiClientOptions
+    {
+        public List<ITemplatePreprocessor> TemplatePreprocessors { get; } = new List<ITemplatePreprocessor>();
+    }
+}

@@ -1,0 +1,8 @@
+namespace Talrenia.Common.Email
+{
+    public class EmailTemplateRenderResult
+    {
+        public string RenderedBody { get; set; }
+        public string RenderedSubject { get; set; }
+    }
+}
