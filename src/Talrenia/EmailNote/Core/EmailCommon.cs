@@ -51,7 +51,7 @@ namespace Talrenia.EmailNote.Core
 
         public virtual string HashString(string s)
         {
-            var hashAlgorithm = SHA1.Create();
+            using var hashAlgorithm = SHA1.Create();
             byte[] hashBytes = hashAlgorithm.ComputeHash(Encoding.UTF8.GetBytes(s));
 
             var sb = new StringBuilder(hashBytes.Length * 2);
