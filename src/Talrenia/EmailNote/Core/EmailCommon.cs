@@ -117,8 +117,7 @@ namespace Talrenia.EmailNote.Core
                                 list.Clear();
                                 break;
                             }
-                            var newItem = DictionaryToViewBag(innerDictItem);
-                            list.Add(newItem);
+                            list.Add(DictionaryToViewBag(innerDictItem));
                         }
                         // An empty list means an item was not a dictionary (or the sequence was
                         // empty), so the original value is kept as is.
